@@ -71,5 +71,22 @@ namespace BepInEx.Unity.IL2CPP
 
         // Every plugin loaded, by GUID.
         public Dictionary<string, PluginInfo> Plugins { get; } = new();
+
+        // Creates each plugin class of the assembly, records it and loads it.
+        public void LoadPlugins(Assembly assembly)
+        {
+            foreach (var type in assembly.GetTypes())
+            {
+                var metadata = type.GetCustomAttribute<BepInPlugin>();
+                if (metadata == null || type.IsAbstract || !type.IsSubclassOf(typeof(BasePlugin)))
+                {
+                    continue;
+                }
+
+                var plugin = (BasePlugin)Activator.CreateInstance(type);
+                Plugins[metadata.GUID] = new PluginInfo { Metadata = metadata, Instance = plugin };
+                plugin.Load();
+            }
+        }
     }
 }
