@@ -61,13 +61,7 @@ namespace UnityEngine
 
         public Texture2D(int width, int height, TextureFormat format, bool mipChain)
         {
-            this.width = width;
-            this.height = height;
         }
-
-        public int width { get; }
-
-        public int height { get; }
 
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 
