@@ -14,8 +14,9 @@ public class Plugin : BasePlugin
         // game reads any.
         _ = GameInstance.Index;
 
-        var harmony = new Harmony(Il2CppUtil.Guid(this));
+        var guid = Il2CppUtil.Guid(this);
+        var harmony = new Harmony(guid);
         harmony.PatchAll(typeof(Plugin).Assembly);
-        CraftCosts.Install(harmony, Il2CppUtil.Guid(this));
+        CraftCosts.Install(harmony, guid);
     }
 }
