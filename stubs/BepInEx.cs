@@ -10,18 +10,9 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
-        public BepInPlugin(string guid, string name, string version)
-        {
-            GUID = guid;
-            Name = name;
-            Version = version;
-        }
+        public BepInPlugin(string guid, string name, string version) => GUID = guid;
 
         public string GUID { get; }
-
-        public string Name { get; }
-
-        public string Version { get; }
     }
 
     public static class MetadataHelper
