@@ -43,7 +43,8 @@ internal static class PngLoader
             throw new InvalidDataException("pas un PNG");
         }
 
-        int colorType = -1, width2 = 0, height2 = 0;
+        int colorType = -1;
+        width = height = 0;
         byte[] palette = null, transparency = null;
         using var idat = new MemoryStream();
         var offset = 8;
@@ -65,8 +66,8 @@ internal static class PngLoader
             switch (type)
             {
                 case "IHDR":
-                    width2 = ReadInt(png, data);
-                    height2 = ReadInt(png, data + 4);
+                    width = ReadInt(png, data);
+                    height = ReadInt(png, data + 4);
                     colorType = png[data + 9];
                     if (png[data + 8] != 8 || png[data + 12] != 0)
                     {
@@ -89,8 +90,6 @@ internal static class PngLoader
         }
 
         int channels = colorType switch { 0 => 1, 2 => 3, 3 => 1, 4 => 2, 6 => 4, _ => throw new NotSupportedException($"type de couleur PNG {colorType}") };
-        width = width2;
-        height = height2;
         if (width <= 0 || height <= 0)
         {
             throw new InvalidDataException("PNG sans en-tête");
