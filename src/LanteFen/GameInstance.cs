@@ -34,8 +34,7 @@ internal static class GameInstance
             Mutex held = null;
             for (index = 0; index < Max; index++)
             {
-                bool created;
-                var mutex = new Mutex(false, MutexName + index, out created);
+                var mutex = new Mutex(false, MutexName + index, out var created);
                 if (created)
                 {
                     held = mutex;
